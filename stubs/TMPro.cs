@@ -1,0 +1,8 @@
+// Stand-in for TextMeshPro: only the types that the theme's ThemeHost names.
+namespace TMPro;
+
+public class TextMeshProUGUI { }
+
+public class TMP_InputField { }
+
+public enum TextAlignmentOptions { Left, Center, Right }
