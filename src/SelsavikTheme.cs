@@ -65,7 +65,7 @@ internal static class SelsavikTheme
   }
 
   /// The scale windows place themselves at.
-  public static float LayoutScale => Scale;
+  public static float LayoutScale => hold ? heldScale : Scale;
 
   /// Where the panel sits on screen.
   public static Vector2 LayoutAnchor => new Vector2(Align * 0.5f, 1f - AlignY * 0.5f);
