@@ -14,7 +14,7 @@ public class Player : MonoBehaviour
 
 public class Minimap : MonoBehaviour
 {
-  public enum MapMode { None, Small, Large }
+  public enum MapMode { Small, Large }
 
   public class PinData
   {

@@ -5,4 +5,4 @@ public class TextMeshProUGUI { }
 
 public class TMP_InputField { }
 
-public enum TextAlignmentOptions { Left, Center, Right }
+public enum TextAlignmentOptions { }
