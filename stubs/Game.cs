@@ -19,7 +19,6 @@ public class Minimap : MonoBehaviour
   public class PinData
   {
     public string m_name;
-    public Vector3 m_pos;
   }
 
   public static Minimap instance;
@@ -39,9 +38,10 @@ public class Minimap : MonoBehaviour
     m_mapCenter = point;
   }
 
+  // Where a pin is drawn is the game's drawing, which is not rebuilt.
   public PinData AddPin(Vector3 pos, string name)
   {
-    var pin = new PinData { m_name = name, m_pos = pos };
+    var pin = new PinData { m_name = name };
     m_pins.Add(pin);
     return pin;
   }
