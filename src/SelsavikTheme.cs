@@ -24,8 +24,8 @@ internal static class SelsavikTheme
   public const float DefaultOpacity = 0.96f;
   public const float PanelMaxBrightness = 0.4f;
 
-  const float MinScale = 0.3456f;
-  const float MaxScale = 0.80639994f;
+  const float MinScale = DefaultScale * 0.6f;
+  const float MaxScale = DefaultScale * 1.4f;
 
   /// <summary>
   /// Set these through Mutate, because the colours in use are only rebuilt from them in Clamp.
